@@ -87,8 +87,8 @@ static class Program {
 
 	// A finger on the on-screen button of that name; none for null.
 	internal static void Touch(string button) {
-		var at = button == null ? null : Find(button).transform.position as Vector3?;
-		Input.touches = at == null ? new Touch[0] : new[] { new Touch { position = new Vector2(at.Value.x, at.Value.y) } };
+		var at = button == null ? default : Find(button).transform.position;
+		Input.touches = button == null ? new Touch[0] : new[] { new Touch { position = new Vector2(at.x, at.y) } };
 	}
 
 	static GameObject Make(string name, Vector3 position = default, Vector3? scale = null, Transform parent = null) {
