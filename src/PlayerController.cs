@@ -254,16 +254,16 @@ public class PlayerController : MonoBehaviour {
             // try to determine if we're fully or partially on the ground
             if (groundBR.Equals(invalidVector) ^ groundBL.Equals(invalidVector))
             {
-                Vector3 groundgroundPoint;
+                Vector3 groundPoint;
                 if (groundBR.Equals(invalidVector))
                 {
-                    groundgroundPoint = groundBL;
+                    groundPoint = groundBL;
                 }
                 else
                 {
-                    groundgroundPoint = groundBR;
+                    groundPoint = groundBR;
                 }
-                float distFromCenter = transform.position.x - groundgroundPoint.x;
+                float distFromCenter = transform.position.x - groundPoint.x;
                 // Distance as a fraction of half width, e.g. 0.25 off on a 1-wide cube gives 0.5.
                 float lossyDistFromCenter = (distFromCenter / transform.lossyScale.x) * 2;
 
