@@ -28,8 +28,7 @@ public class MenuController: MonoBehaviour {
             // Parent it to the panel
             levelButton.SetParent(LevelPanel, true);
             // Default position is all 0s  
-            Vector3 localPosit = new Vector3(0, 0, 0);
-            levelButton.localPosition = localPosit;
+            levelButton.localPosition = Vector3.zero;
             // Get the button object, use it to register a delegate
             Button button = levelButton.GetComponent<Button>();
             Text buttonText = levelButton.Find("Text").GetComponent<Text>();
